@@ -10,6 +10,7 @@ using CommandLine;
 
 using DCC1448ControlInterface;
 using PtdCommonDotNet;
+using InstrumentType = PtdCommonDotNet.InstrumentModelEnum.InstrumentType;
 
 // dccutil -h
 namespace DccCommandLineUtility

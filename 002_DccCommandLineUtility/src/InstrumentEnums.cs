@@ -3,6 +3,7 @@ namespace DccCommandLineUtility
     public enum ClockStateEnum
     {
         Invalid = 0,
+        NotSet = 0,
         In = 1,
         Out = 2,
         High = 3,
@@ -22,6 +23,7 @@ namespace DccCommandLineUtility
     public enum DataInputCouplingTypeEnum
     {
         Invalid = 0,
+        NotSet = 0,
         AC = 1,
         DC = 2
     }
@@ -43,6 +45,7 @@ namespace DccCommandLineUtility
     public enum DataStateEnum
     {
         Invalid = 0,
+        NotSet = 0,
         On = 1,
         Off = 2
     }
@@ -71,6 +74,7 @@ namespace DccCommandLineUtility
     public enum PsrStateEnum
     {
         Invalid = 0,
+        NotSet = 0,
         On = 1,
         Off = 2
     }
@@ -78,6 +82,7 @@ namespace DccCommandLineUtility
     public enum PsrWaveformEnum
     {
         Invalid = 0,
+        NotSet = 0,
         Sine = 1,
         Square = 2
     }
@@ -92,6 +97,7 @@ namespace DccCommandLineUtility
     public enum VddStateEnum
     {
         Invalid = 0,
+        NotSet = 0,
         On = 1,
         Off = 2
     }

@@ -165,7 +165,7 @@ namespace DccCommandLineUtility
         #region Writing
 
         public static int WriteHeader(BinaryWriter bw,
-            int bitDepth, int numSamples, int numChannels, int sampleRate,  double[] analogScalingFactors)
+            int bitDepth, int numSamples, int numChannels, int sampleRate,  double[] analogScalingFactors = null)
         {
             uint headerSize = EmptyChunkHeaderLength;
 
