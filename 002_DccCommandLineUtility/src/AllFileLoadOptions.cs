@@ -52,6 +52,10 @@ namespace DccCommandLineUtility {
         HelpText = "Psr generator level [0 - 1](V pp)")]
         public float? PsrLevel { get; set; }
 
+        [Option("pd", "pdm-decimation", IsHwSetting = true, Required = false,
+        HelpText = "Pdm decimation rate [32|64]")]
+        public int? PdmDecimationRate { get; set; }
+
         [HelpOption]
         public string GetUsage() {
             var usage = new StringBuilder();

@@ -640,6 +640,11 @@ namespace DccCommandLineUtility
       {
         processNewPsrLevel((float)options.PsrLevel);
       }
+
+      if (options.PdmDecimationRate != null)
+      {
+        processNewPdmDecimationRate((int)options.PdmDecimationRate);
+      }
     }
 
     private void processNewPsrLevel(float newValue)
@@ -1249,7 +1254,7 @@ namespace DccCommandLineUtility
       else
       {
         // add the serial number and the same extension and save to a file
-        foreach (PtdInstrumentInfo instrument in _Dcc1448InstrumentList)
+        foreach (PtdInstrumentInfo instrument in _connectedInstrumentList)
         {
           string justFileNamePartOnly = Path.GetFileNameWithoutExtension(filename);
           string extensionPartOnly = Path.GetExtension(filename);
@@ -1308,7 +1313,7 @@ namespace DccCommandLineUtility
 
                 // parse clockState - looking for |In| or |Out|
                 int lastIndexOfSpace = clockState.IndexOf(" ");
-                if (!clockState.Remove(0, lastIndexOfSpace).Equals("out"))
+                if (!clockState.Remove(0, lastIndexOfSpace + 1).Equals("out"))
                 {
                   isValidGet = false;
                   String notWrittenMessage = "//" + freqCheck.LongName + " not written because clock is not set to OUT";
