@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -156,6 +157,17 @@ namespace Dcc1448Device
                 case '6':
                     reply("SerialNumber=" + _serialNumber + ":");
                     return "identify: serial number";
+                case 'Q':
+                    foreach (Setting factorySetting in _settings.Values)
+                    {
+                        factorySetting.Value = factorySetting.FactoryValue;
+                    }
+                    return "restored factory defaults";
+                case 'V':
+                    return "saved power-on defaults: " + String.Join(", ", _settings.Values.Select(saved => saved.Name + " " + saved.Value));
+                case 'Z':
+                    reply("TransactionDone:");
+                    return "reset DSP: transaction done";
             }
 
             if (_settings.TryGetValue(message, out setting))

@@ -1,0 +1,112 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+using Xunit;
+
+namespace DccUtil.Tests
+{
+    // Jobs 12 to 16: settings files, factory and power-on defaults, DSP reset
+    public class SettingsFileTests : IDisposable
+    {
+        private readonly StandInInstrument _instrument = new StandInInstrument("1448001");
+        private readonly string _folder = Directory.CreateTempSubdirectory("dccutil-").FullName;
+
+        public void Dispose()
+        {
+            _instrument.Dispose();
+            Directory.Delete(_folder, true);
+        }
+
+        private string Run(params string[] args)
+        {
+            var (exitCode, output) = Dccutil.Run(_instrument.LinkPath, _folder, args);
+            Assert.True(exitCode == 0, output);
+            return output;
+        }
+
+        [Fact]
+        public void Job12_Save_WritesEverySettingAndClockFrequencyOnlyWhenClockIsOut()
+        {
+            Run("-s", "out.txt");
+            Run("-c", "in", "-s", "in.txt");
+            string[] outLines = File.ReadAllLines(Path.Combine(_folder, "out.txt"));
+            string inText = File.ReadAllText(Path.Combine(_folder, "in.txt"));
+
+            Assert.Equal("// Comment lines must have // at the start of the line.", outLines[0]);
+            Assert.Equal(14, outLines.Length);
+            Assert.Contains("--clock-frequency 3072000", outLines);
+            Assert.Contains("--pdm-decimation 64", outLines);
+            Assert.Contains("--clock in\n//--clock not written because clock is not set to OUT\n--clock-level 1.8\n", inText);
+            Assert.DoesNotContain("--clock-frequency", inText);
+        }
+
+        [Fact]
+        public void Job12_SaveWithTwoInstruments_WritesOneFileNamedWithEachSerialNumber()
+        {
+            using (StandInInstrument second = new StandInInstrument("1448002"))
+            {
+                Dccutil.Run(_instrument.LinkPath + ":" + second.LinkPath, _folder, "-#", "1", "-c", "low");
+                var (exitCode, output) = Dccutil.Run(_instrument.LinkPath + ":" + second.LinkPath, _folder, "-s", "bench.txt");
+
+                Assert.Equal(0, exitCode);
+                Assert.DoesNotContain("ERROR", output);
+                Assert.Contains("--clock out", File.ReadAllText(Path.Combine(_folder, "bench_1448001.txt")));
+                Assert.Contains("--clock low", File.ReadAllText(Path.Combine(_folder, "bench_1448002.txt")));
+            }
+        }
+
+        [Fact]
+        public void Job13_LoadSavedFile_AppliesEverySetting()
+        {
+            Run("-pd", "32");
+            Run("-c", "in", "-vl", "2.5", "-s", "saved.txt");
+            Run("-r");
+            Run("-o", "saved.txt");
+            string output = Run("-l");
+
+            Assert.Contains("--clock in\n", output);
+            Assert.Contains("--vdd-level 2.5\n", output);
+            Assert.Contains("--pdm-decimation 32\n", output);
+        }
+
+        [Fact]
+        public void Job13_LoadBadOrMissingFile_PrintsTheError()
+        {
+            File.WriteAllText(Path.Combine(_folder, "bad.txt"), "// by hand\n--clock low\n--bogus 1\n");
+
+            Assert.Contains("ERROR: File load failed because invalid option(s) were found in file: bad.txt", Run("-o", "bad.txt"));
+            Assert.Contains("ERROR: unable to open file - missing.txt", Run("-o", "missing.txt"));
+            Assert.Contains("--clock out\n", Run("-c"));
+        }
+
+        [Fact]
+        public void Job14_RestoreFactoryDefaults_BringsFactoryValuesBack()
+        {
+            Run("-c", "low", "-pl", "0.9");
+            Run("-r");
+            string output = Run("-c", "-pl");
+
+            Assert.Contains("--clock out\n", output);
+            Assert.Contains("--psr-level 0.1\n", output);
+        }
+
+        [Fact]
+        public void Job15_SaveDefaults_InstrumentKeepsCurrentSettings()
+        {
+            Run("-c", "high", "-sd");
+
+            Assert.True(_instrument.Logged("saved power-on defaults: clock high"));
+        }
+
+        [Fact]
+        public void Job16_ResetDsp_EndsWhenInstrumentReportsTransactionDone()
+        {
+            Stopwatch stopwatch = Stopwatch.StartNew();
+            Run("-rd");
+
+            Assert.True(_instrument.Logged("reset DSP"));
+            Assert.True(stopwatch.Elapsed < TimeSpan.FromSeconds(4), "dccutil waited out the 5 s time-out");
+        }
+    }
+}
