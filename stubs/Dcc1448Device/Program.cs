@@ -5,6 +5,7 @@
 // Its settings last while it runs.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -72,7 +73,15 @@ namespace Dcc1448Device
             { '\\', new Setting("pdm-decimation", "64", "", "32", "64") },
         };
 
+        private const byte MSG_EVENT_CAPTURE_DONE = 35;
+        private const byte MSG_CAPTURE_DATA = 37;
+        private const int CAPTURE_BYTES = 2000;
+        private const int SCREEN_WIDTH = 24;
+        private const int SCREEN_HEIGHT = 16;
+
         private static string _serialNumber;
+        private static byte[] _capture = new byte[0];
+        private static int _captureOffset;
         private static Stream _master;
 
         private static void Main(string[] args)
@@ -141,6 +150,41 @@ namespace Dcc1448Device
             _master.Flush();
         }
 
+        // a first-order sigma-delta bitstream, most significant bit first, at the clock frequency as sample rate:
+        // of the PSR generator's sine at its frequency and level when the PSR is on, of silence when it is off
+        private static string startCapture()
+        {
+            int sampleRate = int.Parse(_settings['<'].Value);
+            double level = _settings['J'].Value == "on" ? double.Parse(_settings['P'].Value, CultureInfo.InvariantCulture) : 0;
+            double frequency = double.Parse(_settings['N'].Value, CultureInfo.InvariantCulture);
+            double integrator = 0;
+            double output = 1;
+            _capture = new byte[CAPTURE_BYTES];
+            _captureOffset = 0;
+            for (int n = 0; n < CAPTURE_BYTES * 8; n++)
+            {
+                integrator += level * Math.Sin(2 * Math.PI * frequency * n / sampleRate) - output;
+                output = integrator >= 0 ? 1 : -1;
+                if (output > 0)
+                {
+                    _capture[n / 8] |= (byte)(0x80 >> (n % 8));
+                }
+            }
+
+            byte[] message = new byte[] { (byte)'#', MSG_EVENT_CAPTURE_DONE, 8, 0, 0, 0, 0, 0, 0, 0, 0, (byte)':' };
+            BitConverter.GetBytes(CAPTURE_BYTES).CopyTo(message, 3);
+            BitConverter.GetBytes(sampleRate).CopyTo(message, 7);
+            reply(message);
+            return "capture done: " + CAPTURE_BYTES + " bytes at " + sampleRate + " Hz";
+        }
+
+        // RGB565 colour bars: red, green and blue thirds of the screen
+        private static int screenPixel(int x)
+        {
+            int[] colours = { 0xF800, 0x07E0, 0x001F };
+            return colours[x * colours.Length / SCREEN_WIDTH];
+        }
+
         // answers one command and returns its log line
         private static string handleCommand(char message, byte[] payload)
         {
@@ -168,6 +212,31 @@ namespace Dcc1448Device
                 case 'Z':
                     reply("TransactionDone:");
                     return "reset DSP: transaction done";
+                case 'R':
+                    if (payload[0] == 2)
+                    {
+                        return startCapture();
+                    }
+                    return "capture ended";
+                case 'T':
+                    byte[] dataMessage = new byte[payload[0] + 4];
+                    dataMessage[0] = (byte)'#';
+                    dataMessage[1] = MSG_CAPTURE_DATA;
+                    dataMessage[2] = payload[0];
+                    Array.Copy(_capture, _captureOffset, dataMessage, 3, payload[0]);
+                    dataMessage[dataMessage.Length - 1] = (byte)':';
+                    _captureOffset += payload[0];
+                    reply(dataMessage);
+                    return "capture data: " + _captureOffset + " of " + _capture.Length + " bytes";
+                case 'W':
+                    return text == "1" ? "screen frozen" : "screen freed";
+                case 'X':
+                    reply("format=" + SCREEN_WIDTH + "," + SCREEN_HEIGHT + ",16:");
+                    return "screen format";
+                case 'Y':
+                    int x = int.Parse(text.Substring(0, 3));
+                    reply("pixel=" + screenPixel(x) + ":");
+                    return "screen pixel " + text;
             }
 
             if (_settings.TryGetValue(message, out setting))
