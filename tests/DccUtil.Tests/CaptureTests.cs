@@ -10,25 +10,9 @@ using Xunit;
 namespace DccUtil.Tests
 {
     // Jobs 17 to 19: PDM capture to text and WAV, screen capture
-    public class CaptureTests : IDisposable
+    public class CaptureTests : InstrumentTests
     {
         private const int SampleRate = 3072000; // the stand-in's factory clock frequency
-
-        private readonly StandInInstrument _instrument = new StandInInstrument("1448001");
-        private readonly string _folder = Directory.CreateTempSubdirectory("dccutil-").FullName;
-
-        public void Dispose()
-        {
-            _instrument.Dispose();
-            Directory.Delete(_folder, true);
-        }
-
-        private string Run(params string[] args)
-        {
-            var (exitCode, output) = Dccutil.Run(_instrument.LinkPath, _folder, args);
-            Assert.True(exitCode == 0, output);
-            return output;
-        }
 
         private int SamplesCaptured(string output)
         {
@@ -39,7 +23,7 @@ namespace DccUtil.Tests
         public void Job17_CaptureToText_WritesTimeAndStateOfEveryBit()
         {
             int samples = SamplesCaptured(Run("-ca", "cap"));
-            string[] lines = File.ReadAllLines(Path.Combine(_folder, "cap_SR_" + SampleRate + ".txt"));
+            string[] lines = File.ReadAllLines(Path.Combine(Folder, "cap_SR_" + SampleRate + ".txt"));
 
             Assert.True(samples > 0);
             Assert.Equal(samples, lines.Length);
@@ -55,7 +39,7 @@ namespace DccUtil.Tests
         public void Job18_CaptureToWav_Writes24BitMonoWaveOneSampleABit()
         {
             int samples = SamplesCaptured(Run("-cw", "cap"));
-            byte[] wav = File.ReadAllBytes(Path.Combine(_folder, "cap_SR_" + SampleRate + ".wav"));
+            byte[] wav = File.ReadAllBytes(Path.Combine(Folder, "cap_SR_" + SampleRate + ".wav"));
             int dataChunk = wav.Length - samples * 3 - 8;
 
             Assert.Equal("RIFF", Encoding.ASCII.GetString(wav, 0, 4));
@@ -75,7 +59,7 @@ namespace DccUtil.Tests
         {
             Run("-sc", "screen");
 
-            using (Bitmap screen = new Bitmap(Path.Combine(_folder, "screen.bmp")))
+            using (Bitmap screen = new Bitmap(Path.Combine(Folder, "screen.bmp")))
             {
                 Assert.Equal(new Size(24, 16), screen.Size);
                 Assert.Equal(Color.FromArgb(248, 0, 0).ToArgb(), screen.GetPixel(0, 0).ToArgb());
@@ -89,10 +73,10 @@ namespace DccUtil.Tests
         {
             using (StandInInstrument second = new StandInInstrument("1448002"))
             {
-                var (_, output) = Dccutil.Run(_instrument.LinkPath + ":" + second.LinkPath, _folder, "-sc", "screen");
+                string output = RunOn(Instrument.LinkPath + ":" + second.LinkPath, "-sc", "screen");
 
                 Assert.Contains("ERROR - this command only works if there is 1 instrument connected.", output);
-                Assert.Empty(Directory.GetFiles(_folder));
+                Assert.Empty(Directory.GetFiles(Folder));
             }
         }
     }

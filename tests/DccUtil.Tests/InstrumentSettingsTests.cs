@@ -7,27 +7,8 @@ using Xunit;
 namespace DccUtil.Tests
 {
     // Jobs 1, 3 to 11 and 20 against stand-in instruments
-    public class InstrumentSettingsTests : IDisposable
+    public class InstrumentSettingsTests : InstrumentTests
     {
-        private readonly StandInInstrument _instrument = new StandInInstrument("1448001");
-
-        public void Dispose()
-        {
-            _instrument.Dispose();
-        }
-
-        private static string RunOn(string ports, params string[] args)
-        {
-            var (exitCode, output) = Dccutil.Run(ports, null, args);
-            Assert.True(exitCode == 0, output);
-            return output;
-        }
-
-        private string Run(params string[] args)
-        {
-            return RunOn(_instrument.LinkPath, args);
-        }
-
         [Fact]
         public void Job1_Start_PrintsBannerInstrumentInfoAndHelpLine()
         {
@@ -128,7 +109,7 @@ namespace DccUtil.Tests
         {
             using (StandInInstrument second = new StandInInstrument("1448002"))
             {
-                string ports = _instrument.LinkPath + ":" + second.LinkPath;
+                string ports = Instrument.LinkPath + ":" + second.LinkPath;
 
                 RunOn(ports, "-#", "1", "-c", "low");
                 RunOn(ports, "-#", "1448001", "-c", "high");
@@ -146,7 +127,7 @@ namespace DccUtil.Tests
         [Fact]
         public void Job20_LibraryFromCode_FindsInstrumentSetsAndQueries()
         {
-            Environment.SetEnvironmentVariable("PTD_SERIAL_PORTS", _instrument.LinkPath);
+            Environment.SetEnvironmentVariable("PTD_SERIAL_PORTS", Instrument.LinkPath);
             DCC1448Control control = new DCC1448Control();
             control.SetPsrWaveform(PsrWaveformEnum.Square);
 

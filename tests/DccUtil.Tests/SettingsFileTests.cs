@@ -7,31 +7,15 @@ using Xunit;
 namespace DccUtil.Tests
 {
     // Jobs 12 to 16: settings files, factory and power-on defaults, DSP reset
-    public class SettingsFileTests : IDisposable
+    public class SettingsFileTests : InstrumentTests
     {
-        private readonly StandInInstrument _instrument = new StandInInstrument("1448001");
-        private readonly string _folder = Directory.CreateTempSubdirectory("dccutil-").FullName;
-
-        public void Dispose()
-        {
-            _instrument.Dispose();
-            Directory.Delete(_folder, true);
-        }
-
-        private string Run(params string[] args)
-        {
-            var (exitCode, output) = Dccutil.Run(_instrument.LinkPath, _folder, args);
-            Assert.True(exitCode == 0, output);
-            return output;
-        }
-
         [Fact]
         public void Job12_Save_WritesEverySettingAndClockFrequencyOnlyWhenClockIsOut()
         {
             Run("-s", "out.txt");
             Run("-c", "in", "-s", "in.txt");
-            string[] outLines = File.ReadAllLines(Path.Combine(_folder, "out.txt"));
-            string inText = File.ReadAllText(Path.Combine(_folder, "in.txt"));
+            string[] outLines = File.ReadAllLines(Path.Combine(Folder, "out.txt"));
+            string inText = File.ReadAllText(Path.Combine(Folder, "in.txt"));
 
             Assert.Equal("// Comment lines must have // at the start of the line.", outLines[0]);
             Assert.Equal(14, outLines.Length);
@@ -46,13 +30,12 @@ namespace DccUtil.Tests
         {
             using (StandInInstrument second = new StandInInstrument("1448002"))
             {
-                Dccutil.Run(_instrument.LinkPath + ":" + second.LinkPath, _folder, "-#", "1", "-c", "low");
-                var (exitCode, output) = Dccutil.Run(_instrument.LinkPath + ":" + second.LinkPath, _folder, "-s", "bench.txt");
+                RunOn(Instrument.LinkPath + ":" + second.LinkPath, "-#", "1", "-c", "low");
+                string output = RunOn(Instrument.LinkPath + ":" + second.LinkPath, "-s", "bench.txt");
 
-                Assert.Equal(0, exitCode);
                 Assert.DoesNotContain("ERROR", output);
-                Assert.Contains("--clock out", File.ReadAllText(Path.Combine(_folder, "bench_1448001.txt")));
-                Assert.Contains("--clock low", File.ReadAllText(Path.Combine(_folder, "bench_1448002.txt")));
+                Assert.Contains("--clock out", File.ReadAllText(Path.Combine(Folder, "bench_1448001.txt")));
+                Assert.Contains("--clock low", File.ReadAllText(Path.Combine(Folder, "bench_1448002.txt")));
             }
         }
 
@@ -73,7 +56,7 @@ namespace DccUtil.Tests
         [Fact]
         public void Job13_LoadBadOrMissingFile_PrintsTheError()
         {
-            File.WriteAllText(Path.Combine(_folder, "bad.txt"), "// by hand\n--clock low\n--bogus 1\n");
+            File.WriteAllText(Path.Combine(Folder, "bad.txt"), "// by hand\n--clock low\n--bogus 1\n");
 
             Assert.Contains("ERROR: File load failed because invalid option(s) were found in file: bad.txt", Run("-o", "bad.txt"));
             Assert.Contains("ERROR: unable to open file - missing.txt", Run("-o", "missing.txt"));
@@ -96,7 +79,7 @@ namespace DccUtil.Tests
         {
             Run("-c", "high", "-sd");
 
-            Assert.True(_instrument.Logged("saved power-on defaults: clock high"));
+            Assert.True(Instrument.Logged("saved power-on defaults: clock high"));
         }
 
         [Fact]
@@ -105,7 +88,7 @@ namespace DccUtil.Tests
             Stopwatch stopwatch = Stopwatch.StartNew();
             Run("-rd");
 
-            Assert.True(_instrument.Logged("reset DSP"));
+            Assert.True(Instrument.Logged("reset DSP"));
             Assert.True(stopwatch.Elapsed < TimeSpan.FromSeconds(4), "dccutil waited out the 5 s time-out");
         }
     }

@@ -5,10 +5,12 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
+using Xunit;
+
 namespace DccUtil.Tests
 {
     // The stand-in DCC-1448 run as a process, linked from a path of its own
-    internal sealed class StandInInstrument : IDisposable
+    public sealed class StandInInstrument : IDisposable
     {
         private readonly Process _process;
         private readonly List<string> _log = new List<string>();
@@ -57,6 +59,31 @@ namespace DccUtil.Tests
             _process.Kill();
             _process.WaitForExit();
             File.Delete(LinkPath);
+        }
+    }
+
+    // Tests against a stand-in instrument of their own, running dccutil in a folder of their own
+    public abstract class InstrumentTests : IDisposable
+    {
+        protected StandInInstrument Instrument { get; } = new StandInInstrument("1448001");
+        protected string Folder { get; } = Directory.CreateTempSubdirectory("dccutil-").FullName;
+
+        public void Dispose()
+        {
+            Instrument.Dispose();
+            Directory.Delete(Folder, true);
+        }
+
+        protected string RunOn(string ports, params string[] args)
+        {
+            var (exitCode, output) = Dccutil.Run(ports, Folder, args);
+            Assert.True(exitCode == 0, output);
+            return output;
+        }
+
+        protected string Run(params string[] args)
+        {
+            return RunOn(Instrument.LinkPath, args);
         }
     }
 }
