@@ -485,11 +485,11 @@ namespace DccCommandLineUtility
 
       if (false == String.IsNullOrEmpty(options.CapturePdmToTextFile))
       {
-        CapturePdmDataToFile(options.CapturePdmToTextFile, 0, false);
+        CapturePdmDataToFile(options.CapturePdmToTextFile, _userSpecifiedInstrumentNumberList.FirstOrDefault(), false); // the chosen instrument, else # 0
       }
       if (false == String.IsNullOrEmpty(options.CapturePdmToWavFile))
       {
-        CapturePdmDataToFile(options.CapturePdmToWavFile, 0, true);
+        CapturePdmDataToFile(options.CapturePdmToWavFile, _userSpecifiedInstrumentNumberList.FirstOrDefault(), true);
       }
       if (false == String.IsNullOrEmpty(options.CaptureScreenToFile))
       {
@@ -1095,6 +1095,10 @@ namespace DccCommandLineUtility
             }
           }
         }
+        else
+        {
+          Console.WriteLine("ERROR: Invalid decimation rate value.");
+        }
       }
     }
 
@@ -1256,7 +1260,7 @@ namespace DccCommandLineUtility
         // add the serial number and the same extension and save to a file
         foreach (PtdInstrumentInfo instrument in _connectedInstrumentList)
         {
-          string justFileNamePartOnly = Path.GetFileNameWithoutExtension(filename);
+          string justFileNamePartOnly = Path.ChangeExtension(filename, null); // keeps the folder given
           string extensionPartOnly = Path.GetExtension(filename);
           string newArtificialFilename = justFileNamePartOnly + "_" + instrument.SerialNumberString + extensionPartOnly;
           TextWriter saveFile = null;
@@ -1359,9 +1363,9 @@ namespace DccCommandLineUtility
       // combine all non-commented file text into a single list of strings
       List<string> fileArgsList = new List<string>();
       String fileContentLine = settingsFile.ReadLine();
-      while (!String.IsNullOrEmpty(fileContentLine))
+      while (null != fileContentLine)
       {
-        if (fileContentLine.StartsWith("//"))
+        if (String.IsNullOrWhiteSpace(fileContentLine) || fileContentLine.StartsWith("//"))
         {
           fileContentLine = settingsFile.ReadLine();
           continue;
@@ -1370,6 +1374,7 @@ namespace DccCommandLineUtility
         fileArgsList.AddRange(arrayOfLineParts);
         fileContentLine = settingsFile.ReadLine();
       }
+      settingsFile.Close();
 
       string[] fileArgsArray = fileArgsList.ToArray();
       // Inside your main program, create an instance of the ...byFile class with appropriate settings:
@@ -1750,7 +1755,7 @@ namespace DccCommandLineUtility
 
       foreach (PtdInstrumentInfo instInfo in _connectedInstrumentList)
       {
-        if (false == bFound)
+        if ((false == bFound) && (instrumentNumber == instInfo.InstrumentConnectionNumber))
         {
           InstrumentType insType = instInfo.ModelTypeEnum;
           switch (insType)
@@ -1784,7 +1789,7 @@ namespace DccCommandLineUtility
       }
       else
       {
-        string justFileNamePartOnly = Path.GetFileNameWithoutExtension(filename);
+        string justFileNamePartOnly = Path.ChangeExtension(filename, null); // keeps the folder given
         string extensionPartOnly = Path.GetExtension(filename);
         if (saveAsWavFile) {
           extensionPartOnly = ".wav";
@@ -1878,6 +1883,8 @@ namespace DccCommandLineUtility
             sb.Append("ERROR: unable to create file:");
             sb.Append(outputFilenameR);
             Console.WriteLine(sb.ToString());
+            outputFileBin?.Close(); // the first channel's file, already created
+            outputFile?.Close();
             return;
           }
 

@@ -8,7 +8,7 @@ namespace DccCommandLineUtility
         {
             bool areEq = false;
 
-            if (Math.Abs(a - b) < float.Epsilon)
+            if (Math.Abs(a - b) <= 1e-5f * Math.Max(Math.Abs(a), Math.Abs(b)))
             {
                 areEq = true;
             }

@@ -124,6 +124,8 @@ namespace DccCommandLineUtility
                     if (reader.ReadBytes(16)[0] != 1) // SubFormat
                         throw new Exception("Unsupported SubFormat value");
 
+                    reader.SkipBytes(chunkDataSize - 40);
+
                     FindChunk(reader, "data");
                     int length = reader.ReadInt32();
                     if (length < 0 || length % bytesPerFrame != 0)
@@ -150,7 +152,7 @@ namespace DccCommandLineUtility
                     return;
 
                 uint length = (uint)reader.ReadInt32();
-                reader.SkipBytes((uint)(length));
+                reader.SkipBytes((uint)(length + (length & 1))); // a chunk of odd length is padded with a byte
             }
 
             throw new Exception("InvalidWaveformFile");

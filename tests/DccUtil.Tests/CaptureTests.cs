@@ -55,6 +55,19 @@ namespace DccUtil.Tests
         }
 
         [Fact]
+        public void Job17_CaptureFromChosenInstrument_WritesItsFileInTheFolderGiven()
+        {
+            using (StandInInstrument second = new StandInInstrument("1448002"))
+            {
+                Directory.CreateDirectory(Path.Combine(Folder, "sub"));
+                RunOn(Instrument.LinkPath + ":" + second.LinkPath, "-#", "1", "-ca", "sub/cap");
+
+                Assert.True(second.Logged("capture done"));
+                Assert.True(File.Exists(Path.Combine(Folder, "sub", "cap_SR_" + SampleRate + "_SN_1448002.txt")));
+            }
+        }
+
+        [Fact]
         public void Job19_ScreenCapture_SavesTheScreenAsAnImage()
         {
             Run("-sc", "screen");

@@ -26,16 +26,17 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job12_SaveWithTwoInstruments_WritesOneFileNamedWithEachSerialNumber()
+        public void Job12_SaveWithTwoInstruments_WritesOneFileNamedWithEachSerialNumberInTheFolderGiven()
         {
             using (StandInInstrument second = new StandInInstrument("1448002"))
             {
+                Directory.CreateDirectory(Path.Combine(Folder, "sub"));
                 RunOn(Instrument.LinkPath + ":" + second.LinkPath, "-#", "1", "-c", "low");
-                string output = RunOn(Instrument.LinkPath + ":" + second.LinkPath, "-s", "bench.txt");
+                string output = RunOn(Instrument.LinkPath + ":" + second.LinkPath, "-s", "sub/bench.txt");
 
                 Assert.DoesNotContain("ERROR", output);
-                Assert.Contains("--clock out", File.ReadAllText(Path.Combine(Folder, "bench_1448001.txt")));
-                Assert.Contains("--clock low", File.ReadAllText(Path.Combine(Folder, "bench_1448002.txt")));
+                Assert.Contains("--clock out", File.ReadAllText(Path.Combine(Folder, "sub", "bench_1448001.txt")));
+                Assert.Contains("--clock low", File.ReadAllText(Path.Combine(Folder, "sub", "bench_1448002.txt")));
             }
         }
 
@@ -51,6 +52,15 @@ namespace DccUtil.Tests
             Assert.Contains("--clock in\n", output);
             Assert.Contains("--vdd-level 2.5\n", output);
             Assert.Contains("--pdm-decimation 32\n", output);
+        }
+
+        [Fact]
+        public void Job13_LoadFileWithBlankLines_AppliesTheSettingsAfterThem()
+        {
+            File.WriteAllText(Path.Combine(Folder, "hand.txt"), "--clock low\n\n--vdd-level 2.5\n");
+            Run("-o", "hand.txt");
+
+            Assert.Contains("--vdd-level 2.5\n", Run("-vl"));
         }
 
         [Fact]
