@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO.Ports;
 using System.Drawing;
+using System.Globalization;
 
 using System.IO;
 
@@ -171,7 +172,7 @@ namespace DCC1448ControlInterface
 
         public void SetClockLevel(float newClockLevel)
         {
-            string formattedFloatString = newClockLevel.ToString("F1");
+            string formattedFloatString = newClockLevel.ToString("F1", CultureInfo.InvariantCulture);
             Char MessageNumber = '=';
 
             StringBuilder sb = new StringBuilder();
@@ -244,7 +245,7 @@ namespace DCC1448ControlInterface
         {
             Char MessageNumber = 'G';
 
-            string formattedFloatString = newVddLevel.ToString("F1");
+            string formattedFloatString = newVddLevel.ToString("F1", CultureInfo.InvariantCulture);
 
             StringBuilder sb = new StringBuilder();
             sb.Append('#');
@@ -301,7 +302,7 @@ namespace DCC1448ControlInterface
 
         public void SetPsrLevel(float newPsrLevel)
         {
-            string formattedFloatString = newPsrLevel.ToString("F1");
+            string formattedFloatString = newPsrLevel.ToString("F1", CultureInfo.InvariantCulture);
             Char MessageNumber = 'O';
 
             StringBuilder sb = new StringBuilder();
@@ -489,7 +490,7 @@ namespace DCC1448ControlInterface
                         if (numRetrys == 0)
                         {
                             Console.WriteLine("MaxNumRetrys reached, exiting");
-                            Environment.Exit(-1);
+                            return null;
                         }
                         Console.WriteLine("Serial port time-out, retrying");
                         
@@ -598,6 +599,11 @@ namespace DCC1448ControlInterface
         public void SaveScreenCaptureToFile(string filename)
         {
             string sFormat = QueryScreenImageFormatFromInstrument();
+            if (sFormat.Equals("NoResponseError"))
+            {
+                Console.WriteLine("ERROR - unable to get the screen image format.");
+                return;
+            }
             int i = sFormat.IndexOf('=');
             string sData = sFormat.Substring(i + 1);
             string[] sArray = sData.Split(new Char[] { ',' });
@@ -609,8 +615,15 @@ namespace DCC1448ControlInterface
 
             Console.WriteLine("Capturing screen image.");
             SetScreenCaptureState(true);
-            int cursorX = Console.CursorLeft;
-            int cursorY = Console.CursorTop;
+            int cursorX = 0;
+            int cursorY = 0;
+            try
+            {
+                cursorX = Console.CursorLeft;
+                cursorY = Console.CursorTop;
+            }
+            catch (Exception)
+            {}
             for (int y = 0; y < imageHeight; y++)
             {
                 int percentage_complete = (int)(((double)y / (double)imageHeight) * 100);
@@ -672,6 +685,7 @@ namespace DCC1448ControlInterface
             {
                 Console.WriteLine("ERROR - unable to create file: {0}", filename);
             }
+            aBitmap.Dispose();
         }
 
         private void SetScreenCaptureState(bool newState)
@@ -745,6 +759,7 @@ namespace DCC1448ControlInterface
             catch (Exception)
             {
                 Console.WriteLine("ERROR - unable to get pixel {0}, {1}", x, y);
+                return 0;
             }
 
             int i = result.IndexOf('=');

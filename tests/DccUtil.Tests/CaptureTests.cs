@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 
 using Xunit;
 
@@ -65,6 +66,17 @@ namespace DccUtil.Tests
                 Assert.True(second.Logged("capture done"));
                 Assert.True(File.Exists(Path.Combine(Folder, "sub", "cap_SR_" + SampleRate + "_SN_1448002.txt")));
             }
+        }
+
+        [Fact]
+        public void Job17_InstrumentHangsDuringDownload_CaptureFailsAndDccutilGoesOn()
+        {
+            Task<(int ExitCode, string Output)> capture = Task.Run(() => Dccutil.Run(Instrument.LinkPath, Folder, "-ca", "cap"));
+            Assert.True(Instrument.Logged("capture data"));
+            Instrument.Hang();
+
+            Assert.Equal(0, capture.Result.ExitCode);
+            Assert.Contains("ERROR: unable to capture data.", capture.Result.Output);
         }
 
         [Fact]

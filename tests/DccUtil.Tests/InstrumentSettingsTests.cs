@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 using DCC1448ControlInterface;
@@ -130,9 +131,14 @@ namespace DccUtil.Tests
             Environment.SetEnvironmentVariable("PTD_SERIAL_PORTS", Instrument.LinkPath);
             DCC1448Control control = new DCC1448Control();
             control.SetPsrWaveform(PsrWaveformEnum.Square);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a comma decimal separator
+            control.SetClockLevel(2.5f);
+            CultureInfo.CurrentCulture = culture;
 
             Assert.Equal("1448001", control.getInstrumentInfo().SerialNumberString);
             Assert.Equal("psr-waveform=square", control.QueryInstrument(DCC1448Setting.PSR_WAVEFORM));
+            Assert.Equal("clock-level=2.5", control.QueryInstrument(DCC1448Setting.CLOCK_LEVEL));
             control.GetInstrumentSerialPort().Close();
         }
     }

@@ -54,6 +54,12 @@ namespace DccUtil.Tests
             return false;
         }
 
+        // stops the instrument's process: it answers nothing more, as a hung instrument
+        public void Hang()
+        {
+            Process.Start("kill", "-STOP " + _process.Id).WaitForExit();
+        }
+
         public void Dispose()
         {
             _process.Kill();
