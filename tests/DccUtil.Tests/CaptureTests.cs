@@ -71,12 +71,11 @@ namespace DccUtil.Tests
         [Fact]
         public void Job17_InstrumentHangsDuringDownload_CaptureFailsAndDccutilGoesOn()
         {
-            Task<(int ExitCode, string Output)> capture = Task.Run(() => Dccutil.Run(Instrument.LinkPath, Folder, "-ca", "cap"));
+            Task<string> capture = Task.Run(() => Run("-ca", "cap"));
             Assert.True(Instrument.Logged("capture data"));
             Instrument.Hang();
 
-            Assert.Equal(0, capture.Result.ExitCode);
-            Assert.Contains("ERROR: unable to capture data.", capture.Result.Output);
+            Assert.Contains("ERROR: unable to capture data.", capture.Result);
         }
 
         [Fact]
