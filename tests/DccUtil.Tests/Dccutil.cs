@@ -29,7 +29,7 @@ namespace DccUtil.Tests
         // dccutil with PTD_SERIAL_PORTS set to the given ports, in the given working folder
         public static (int ExitCode, string Output) Run(string ports, string workingDirectory, params string[] args)
         {
-            ProcessStartInfo startInfo = StartInfo("002_DccCommandLineUtility", "dccutil", args);
+            ProcessStartInfo startInfo = StartInfo("DccCommandLineUtility", "dccutil", args);
             startInfo.Environment["PTD_SERIAL_PORTS"] = ports;
             startInfo.WorkingDirectory = workingDirectory ?? Path.GetTempPath();
             using (Process process = Process.Start(startInfo))
