@@ -426,7 +426,7 @@ namespace DCC1448ControlInterface
                 try
                 {
                     receivedMessageObj = serialPortParser.ReceiveMessage();
-                    if ((MessageNumberEnum)MessageNumberEnum.MSG_EVENT_CAPTURE_DONE == receivedMessageObj.MessageNumber)
+                    if (MessageNumberEnum.MSG_EVENT_CAPTURE_DONE == receivedMessageObj.MessageNumber)
                     {
                         messageRead = true;
                     }
@@ -499,7 +499,7 @@ namespace DCC1448ControlInterface
                 Array.Copy(rec.PayloadBytes, 0, samples, bytesDownloaded, rec.PayloadBytes.Length);
                 bytesDownloaded += (UInt32)rec.PayloadBytes.Length;
                 bytesRemaining = totalBytesTobeDownloaded - bytesDownloaded;
-                percentComplete = ((float)bytesDownloaded / (float)totalBytesTobeDownloaded);
+                percentComplete = (float)bytesDownloaded / totalBytesTobeDownloaded;
                 percentComplete *= 100;
                 if (percentComplete - last_percentComplete >= 1)
                 {
@@ -548,7 +548,7 @@ namespace DCC1448ControlInterface
 
         private void sendCommandToInstrument(string command)
         {
-            _instrumentSerialPort.Write(command.ToString());
+            _instrumentSerialPort.Write(command);
         }
 
         private void sendCommandToInstrument(byte[] command)
@@ -626,7 +626,7 @@ namespace DCC1448ControlInterface
             {}
             for (int y = 0; y < imageHeight; y++)
             {
-                int percentage_complete = (int)(((double)y / (double)imageHeight) * 100);
+                int percentage_complete = (int)((double)y / imageHeight * 100);
                 try
                 {
                     Console.SetCursorPosition(cursorX, cursorY);
@@ -739,12 +739,11 @@ namespace DCC1448ControlInterface
             string sx = x.ToString("D3");
             string sy = y.ToString("D3");
             string data = String.Format("{0},{1},", sx, sy);
-            int data_len = data.Length;
 
             StringBuilder sb = new StringBuilder();
             sb.Append('#');
             sb.Append(MessageNumber);
-            sb.Append(data_len);
+            sb.Append(data.Length);
             sb.Append(data);
             sb.Append(':');
 
@@ -764,8 +763,7 @@ namespace DCC1448ControlInterface
 
             int i = result.IndexOf('=');
             result = result.Substring(i + 1);
-            UInt16 rv = UInt16.Parse(result);
-            return rv;
+            return UInt16.Parse(result);
         }
 
         private void _waitForInstrumentToReportTransactionDone(int timeout_sec)
