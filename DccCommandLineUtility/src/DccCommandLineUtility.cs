@@ -55,7 +55,7 @@ namespace DccCommandLineUtility
       try
       {
         // do the real work of this specific application
-        DccCommandLineUtility cU = new DccCommandLineUtility(args);
+        new DccCommandLineUtility(args);
       }
       catch (Exception e)
       {
@@ -659,7 +659,7 @@ namespace DccCommandLineUtility
           // iterate through all connected DCC instruments
           foreach (IDCC1448ControlInterface instrument in _Dcc1448InstrumentList)
           {
-            ((DCC1448Control)instrument).SetPsrLevel(newValue);
+            instrument.SetPsrLevel(newValue);
           }
         }
         else
@@ -690,7 +690,7 @@ namespace DccCommandLineUtility
           // iterate through all connected DCC instruments
           foreach (IDCC1448ControlInterface instrument in _Dcc1448InstrumentList)
           {
-            ((DCC1448Control)instrument).SetPsrFrequency(newValue);
+            instrument.SetPsrFrequency(newValue);
           }
         }
         else
@@ -792,7 +792,7 @@ namespace DccCommandLineUtility
           // iterate through all connected DCC instruments
           foreach (IDCC1448ControlInterface instrument in _Dcc1448InstrumentList)
           {
-            ((DCC1448Control)instrument).SetVddLevel(newValue);
+            instrument.SetVddLevel(newValue);
           }
         }
         else
@@ -966,7 +966,7 @@ namespace DccCommandLineUtility
           // iterate through all connected DCC instruments
           foreach (IDCC1448ControlInterface instrument in _Dcc1448InstrumentList)
           {
-            ((DCC1448Control)instrument).SetClockLevel(newValue);
+            instrument.SetClockLevel(newValue);
           }
         }
         else
@@ -1034,7 +1034,7 @@ namespace DccCommandLineUtility
           // iterate through all connected DCC instruments
           foreach (IDCC1448ControlInterface instrument in _Dcc1448InstrumentList)
           {
-            ((DCC1448Control)instrument).SetClockFrequency(newValue);
+            instrument.SetClockFrequency(newValue);
           }
         }
         else
@@ -1077,7 +1077,7 @@ namespace DccCommandLineUtility
             // iterate through all connected DCC instruments
             foreach (IDCC1448ControlInterface instrument in _Dcc1448InstrumentList)
             {
-              ((DCC1448Control)instrument).SetPdmDecimationRate(newDecimationValueEnum);
+              instrument.SetPdmDecimationRate(newDecimationValueEnum);
             }
           }
           else
@@ -1316,8 +1316,8 @@ namespace DccCommandLineUtility
                 String clockState = QueryInstrument_DCC_1448(freqCheck, instrumentNumber);
 
                 // parse clockState - looking for |In| or |Out|
-                int lastIndexOfSpace = clockState.IndexOf(" ");
-                if (!clockState.Remove(0, lastIndexOfSpace + 1).Equals("out"))
+                int indexOfSpace = clockState.IndexOf(" ");
+                if (!clockState.Remove(0, indexOfSpace + 1).Equals("out"))
                 {
                   isValidGet = false;
                   String notWrittenMessage = "//" + freqCheck.LongName + " not written because clock is not set to OUT";
@@ -1941,7 +1941,7 @@ namespace DccCommandLineUtility
 
       uint sampleNumber = 0;
       double time;
-      double period = 1.0 / (double)sampleRate;
+      double period = 1.0 / sampleRate;
 
       foreach (byte currentByte in dataArray)
       {
@@ -1951,7 +1951,7 @@ namespace DccCommandLineUtility
           int state = (currentByte & (1 << shift));
           if (state > 0) state = 1; else state = -1;
 
-          time = period * (double)sampleNumber++;
+          time = period * sampleNumber++;
           outputFile.WriteLine("{0},{1}", time.ToString("N012"), state);
         } // end for shift
       } // end foreach bytes stored in data array.

@@ -136,7 +136,7 @@ namespace DccCommandLineUtility
                     if (totalFrames < minimumLengthInSamples)
                         throw new Exception( "File is too short");
 
-                    return new WavHdrInfo((int)numChannels,
+                    return new WavHdrInfo(numChannels,
                         sampleRate, bitDepth, totalFrames);
 
                 default:
@@ -152,7 +152,7 @@ namespace DccCommandLineUtility
                     return;
 
                 uint length = (uint)reader.ReadInt32();
-                reader.SkipBytes((uint)(length + (length & 1))); // a chunk of odd length is padded with a byte
+                reader.SkipBytes(length + (length & 1)); // a chunk of odd length is padded with a byte
             }
 
             throw new Exception("InvalidWaveformFile");
