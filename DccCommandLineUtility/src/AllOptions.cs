@@ -8,95 +8,95 @@ namespace DccCommandLineUtility {
         public string SpecificInstrumentNumberString { get; set; }
 
         [Option("c", "clock", IsHwSetting = true, Required = false,
-        HelpText = "Clock state [out|in|high|low]")]
+        HelpText = HelpStrings.ClockHelpString)]
         public ClockStateEnum ClockState { get; set; }
 
         [Option("cf", "clock-frequency", IsHwSetting = true, Required = false,
-        HelpText = "Clock frequency [500000 - 4000000](Hz)")]
+        HelpText = HelpStrings.ClockFreqHelpString)]
         public int? ClockFrequency { get; set; }
 
         [Option("cl", "clock-level", IsHwSetting = true, Required = false,
-        HelpText = "Clock level [1.4 - 5.5](V peak)")]
+        HelpText = HelpStrings.ClockLevelHelpString)]
         public float? ClockLevel { get; set; }
 
         [Option("d", "data", IsHwSetting = true, Required = false,
-        HelpText = "Data connector state [on|off]")]
+        HelpText = HelpStrings.DataHelpString)]
         public DataStateEnum DataState { get; set; }
 
         [Option("hp", "high-pass-filter", IsHwSetting = true, Required = false,
-        HelpText = "Data coupling type [ac|dc]")]
+        HelpText = HelpStrings.HighPassFilterHelpString)]
         public DataInputCouplingTypeEnum CouplingType { get; set; }
 
         [Option("f", "capacitance", IsHwSetting = true, Required = false,
-        HelpText = "Data input capacitance [5|50|100|200|400](pF)")]
+        HelpText = HelpStrings.CapacitanceHelpString)]
         public int? InputCapacitance { get; set; }
 
         [Option("v", "vdd", IsHwSetting = true, Required = false,
-        HelpText = "Vdd state [on|off]")]
+        HelpText = HelpStrings.VddHelpString)]
         public VddStateEnum VddState { get; set; }
 
         [Option("vl", "vdd-level", IsHwSetting = true, Required = false,
-        HelpText = "Vdd level [0 - 5.5](V)")]
+        HelpText = HelpStrings.VddLevelHelpString)]
         public float? VddLevel { get; set; }
 
         [Option("p", "psr", IsHwSetting = true, Required = false,
-        HelpText = "Psr generator state [on|off]")]
+        HelpText = HelpStrings.PsrHelpString)]
         public PsrStateEnum PsrState { get; set; }
 
         [Option("pw", "psr-waveform", IsHwSetting = true, Required = false,
-        HelpText = "Psr generator waveform [sine|square]")]
+        HelpText = HelpStrings.PsrWaveformHelpString)]
         public PsrWaveformEnum PsrWaveform { get; set; }
 
         [Option("pf", "psr-frequency", IsHwSetting = true, Required = false,
-        HelpText = "Psr generator frequency [20 - 20000](Hz)")]
+        HelpText = HelpStrings.PsrFreqHelpString)]
         public int? PsrFrequency { get; set; }
 
         [Option("pl", "psr-level", IsHwSetting = true, Required = false,
-        HelpText = "Psr generator level [0 - 1](V pp)")]
+        HelpText = HelpStrings.PsrLevelHelpString)]
         public float? PsrLevel { get; set; }
 
         [Option("s", "save", IsHwSetting = false, Required = false,
-        HelpText = "Save settings into [filename]")]
+        HelpText = HelpStrings.SaveFileHelpString)]
         public string SaveFilename { get; set; }
 
         [Option("o", "open", IsHwSetting = false, Required = false,
-        HelpText = "Load settings from [filename]")]
+        HelpText = HelpStrings.LoadFileHelpString)]
         public string OpenFilename { get; set; }
 
         [Option("i", "identify", IsHwSetting = false, Required = false,
-        HelpText = "Identifies connected instruments")]
+        HelpText = HelpStrings.IdentifyHelpString)]
         public bool IdentifyConnectedInstruments { get; set; }
 
         [Option("l", "list", IsHwSetting = false, Required = false,
-        HelpText = "List current instrument settings")]
+        HelpText = HelpStrings.ListHelpString)]
         public bool ListCurrentSettings { get; set; }
 
         [Option("r", "restore", IsHwSetting = false, Required = false,
-        HelpText = "Restore factory default settings")]
+        HelpText = HelpStrings.RestoreHelpString)]
         public bool RestoreFactoryDefaults { get; set; }
 
         [Option("sd", "save-defaults", IsHwSetting = false, Required = false,
-        HelpText = "Save current settings as power on defaults")]
+        HelpText = HelpStrings.SaveDefaultsHelpString)]
         public bool SaveCurrentSettingsAsPowerOnDefaults { get; set; }
 
         [Option("ca", "capture", IsHwSetting = false, Required = false,
-        HelpText = "save PDM data into [filename] as text file")]
+        HelpText = HelpStrings.CapturePdmToTextHelpString)]
         public string CapturePdmToTextFile { get; set; }
 
         [Option("cw", "capture-to-wav", IsHwSetting = false, Required = false,
-        HelpText = "save PDM data into [filename] as .wav file")]
+        HelpText = HelpStrings.CapturePdmToWavHelpString)]
         public string CapturePdmToWavFile { get; set; }
 
         [Option("sc", "screen-capture", IsHwSetting = false, Required = false,
-        HelpText = "[filename] to save screen bitmap into")]
+        HelpText = HelpStrings.ScreenCaptureHelpString)]
         public string CaptureScreenToFile { get; set; }
 
         [Option("rd", "reset-dsp", IsHwSetting = false, Required = false,
-        HelpText = "Reset dsp subsystem")]
+        HelpText = HelpStrings.ResetDspHelpString)]
         public bool ResetDsp { get; set; }
 
         [Option("pd", "pdm-decimation", IsHwSetting = true, Required = false,
-        HelpText = "Pdm decimation rate [32|64]")]
+        HelpText = HelpStrings.PdmDecimationRateHelpString)]
         public int? PdmDecimationRate { get; set; }
 
 
