@@ -10,7 +10,7 @@ using Xunit;
 
 namespace DccUtil.Tests
 {
-    // Jobs 17 to 19: PDM capture to text and WAV, screen capture
+    // PDM capture to text and WAV, screen capture
     public class CaptureTests : InstrumentTests
     {
         private const int SampleRate = 3072000; // the stand-in's factory clock frequency
@@ -21,7 +21,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job17_CaptureToText_WritesTimeAndStateOfEveryBit()
+        public void CaptureToText_WritesTimeAndStateOfEveryBit()
         {
             int samples = SamplesCaptured(Run("-ca", "cap"));
             string[] lines = File.ReadAllLines(Path.Combine(Folder, "cap_SR_" + SampleRate + ".txt"));
@@ -37,7 +37,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job18_CaptureToWav_Writes24BitMonoWaveOneSampleABit()
+        public void CaptureToWav_Writes24BitMonoWaveOneSampleABit()
         {
             int samples = SamplesCaptured(Run("-cw", "cap"));
             byte[] wav = File.ReadAllBytes(Path.Combine(Folder, "cap_SR_" + SampleRate + ".wav"));
@@ -56,7 +56,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job17_CaptureFromChosenInstrument_WritesItsFileInTheFolderGiven()
+        public void CaptureFromChosenInstrument_WritesItsFileInTheFolderGiven()
         {
             using (StandInInstrument second = new StandInInstrument("1448002"))
             {
@@ -69,7 +69,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job17_InstrumentHangsDuringDownload_CaptureFailsAndDccutilGoesOn()
+        public void InstrumentHangsDuringDownload_CaptureFailsAndDccutilGoesOn()
         {
             Task<string> capture = Task.Run(() => Run("-ca", "cap"));
             Assert.True(Instrument.Logged("capture data"));
@@ -79,7 +79,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job19_ScreenCapture_SavesTheScreenAsAnImage()
+        public void ScreenCapture_SavesTheScreenAsAnImage()
         {
             Run("-sc", "screen");
 
@@ -93,7 +93,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job19_ScreenCaptureWithTwoInstruments_RefusesAndWritesNothing()
+        public void ScreenCaptureWithTwoInstruments_RefusesAndWritesNothing()
         {
             using (StandInInstrument second = new StandInInstrument("1448002"))
             {

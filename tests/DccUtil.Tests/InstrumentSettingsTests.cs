@@ -7,11 +7,11 @@ using Xunit;
 
 namespace DccUtil.Tests
 {
-    // Jobs 1, 3 to 11 and 20 against stand-in instruments
+    // Start, settings, queries, instrument choice and the library from code, against stand-in instruments
     public class InstrumentSettingsTests : InstrumentTests
     {
         [Fact]
-        public void Job1_Start_PrintsBannerInstrumentInfoAndHelpLine()
+        public void Start_PrintsBannerInstrumentInfoAndHelpLine()
         {
             string output = Run();
 
@@ -22,7 +22,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job3_SetClock_InstrumentTakesIt()
+        public void SetClock_InstrumentTakesIt()
         {
             Run("-c", "in", "-cf", "1000000", "-cl", "3.3");
             string output = Run("-c", "-cf", "-cl");
@@ -33,7 +33,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Jobs3To6_OutOfRange_PrintsValidRangeAndChangesNothing()
+        public void OutOfRange_PrintsValidRangeAndChangesNothing()
         {
             string before = Run("-l");
             string output = Run("-cf", "100", "-cl", "9", "-vl", "6", "-pf", "5", "-pl", "2");
@@ -47,7 +47,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job4_SetDataInput_InstrumentTakesItAndRefusesOtherCapacitance()
+        public void SetDataInput_InstrumentTakesItAndRefusesOtherCapacitance()
         {
             Run("-d", "off", "-hp", "DC", "-f", "200");
             Assert.Contains("ERROR: Invalid capacitance value.", Run("-f", "7"));
@@ -59,7 +59,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job5_SetVdd_InstrumentTakesIt()
+        public void SetVdd_InstrumentTakesIt()
         {
             Run("--vdd", "off", "--vdd-level", "2.5");
             string output = Run("-v", "-vl");
@@ -69,7 +69,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job6_SetPsrGenerator_InstrumentTakesIt()
+        public void SetPsrGenerator_InstrumentTakesIt()
         {
             Run("-p", "on", "-pw", "square", "-pf", "2000", "-pl", "0.5");
             string output = Run("-p", "-pw", "-pf", "-pl");
@@ -81,7 +81,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job7_SetPdmDecimation_InstrumentTakesIt()
+        public void SetPdmDecimation_InstrumentTakesIt()
         {
             Run("-pd", "32");
 
@@ -89,13 +89,13 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job8_QuerySetting_PrintsInstrumentAndValue()
+        public void QuerySetting_PrintsInstrumentAndValue()
         {
             Assert.StartsWith("Instrument # 0 (DCC-1448)\n--clock out\n", Run("-c"));
         }
 
         [Fact]
-        public void Job9And10_ListAndIdentify_PrintEverySettingAndTheInfo()
+        public void ListAndIdentify_PrintEverySettingAndTheInfo()
         {
             string list = Run("-l");
             string identify = Run("-i");
@@ -106,7 +106,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job11_ChooseInstrument_OnlyThatOneActs()
+        public void ChooseInstrument_OnlyThatOneActs()
         {
             using (StandInInstrument second = new StandInInstrument("1448002"))
             {
@@ -126,7 +126,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job20_LibraryFromCode_FindsInstrumentSetsAndQueries()
+        public void LibraryFromCode_FindsInstrumentSetsAndQueries()
         {
             Environment.SetEnvironmentVariable("PTD_SERIAL_PORTS", Instrument.LinkPath);
             DCC1448Control control = new DCC1448Control();

@@ -6,11 +6,11 @@ using Xunit;
 
 namespace DccUtil.Tests
 {
-    // Jobs 12 to 16: settings files, factory and power-on defaults, DSP reset
+    // Settings files, factory and power-on defaults, DSP reset
     public class SettingsFileTests : InstrumentTests
     {
         [Fact]
-        public void Job12_Save_WritesEverySettingAndClockFrequencyOnlyWhenClockIsOut()
+        public void Save_WritesEverySettingAndClockFrequencyOnlyWhenClockIsOut()
         {
             Run("-s", "out.txt");
             Run("-c", "in", "-s", "in.txt");
@@ -26,7 +26,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job12_SaveWithTwoInstruments_WritesOneFileNamedWithEachSerialNumberInTheFolderGiven()
+        public void SaveWithTwoInstruments_WritesOneFileNamedWithEachSerialNumberInTheFolderGiven()
         {
             using (StandInInstrument second = new StandInInstrument("1448002"))
             {
@@ -41,7 +41,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job13_LoadSavedFile_AppliesEverySetting()
+        public void LoadSavedFile_AppliesEverySetting()
         {
             Run("-pd", "32");
             Run("-c", "in", "-vl", "2.5", "-s", "saved.txt");
@@ -55,7 +55,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job13_LoadFileWithBlankLines_AppliesTheSettingsAfterThem()
+        public void LoadFileWithBlankLines_AppliesTheSettingsAfterThem()
         {
             File.WriteAllText(Path.Combine(Folder, "hand.txt"), "--clock low\n\n--vdd-level 2.5\n");
             Run("-o", "hand.txt");
@@ -64,7 +64,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job13_LoadBadOrMissingFile_PrintsTheError()
+        public void LoadBadOrMissingFile_PrintsTheError()
         {
             File.WriteAllText(Path.Combine(Folder, "bad.txt"), "// by hand\n--clock low\n--bogus 1\n");
 
@@ -74,7 +74,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job14_RestoreFactoryDefaults_BringsFactoryValuesBack()
+        public void RestoreFactoryDefaults_BringsFactoryValuesBack()
         {
             Run("-c", "low", "-pl", "0.9");
             Run("-r");
@@ -85,7 +85,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job15_SaveDefaults_InstrumentKeepsCurrentSettings()
+        public void SaveDefaults_InstrumentKeepsCurrentSettings()
         {
             Run("-c", "high", "-sd");
 
@@ -93,7 +93,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job16_ResetDsp_EndsWhenInstrumentReportsTransactionDone()
+        public void ResetDsp_EndsWhenInstrumentReportsTransactionDone()
         {
             Stopwatch stopwatch = Stopwatch.StartNew();
             Run("-rd");

@@ -7,7 +7,7 @@ namespace DccUtil.Tests
         private const string NoSuchPort = "/nonexistent/dcc1448";
 
         [Fact]
-        public void Job1_StartWithoutInstrument_PrintsBannerAndNoneFound()
+        public void StartWithoutInstrument_PrintsBannerAndNoneFound()
         {
             var (exitCode, output) = Dccutil.Run(NoSuchPort, null);
 
@@ -19,7 +19,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job2_Help_ListsEveryOptionAndExits1()
+        public void Help_ListsEveryOptionAndExits1()
         {
             var (exitCode, output) = Dccutil.Run(NoSuchPort, null, "/?");
 
@@ -34,7 +34,7 @@ namespace DccUtil.Tests
         }
 
         [Fact]
-        public void Job2_ParseErrors_AreNamedWithTheUsageAndExit1()
+        public void ParseErrors_AreNamedWithTheUsageAndExit1()
         {
             var (exitCode, output) = Dccutil.Run(NoSuchPort, null, "--bogus", "-c", "sideways", "-cf", "fast", "-s");
 
