@@ -411,7 +411,7 @@ namespace DCC1448ControlInterface
             sb.Append('#');
             sb.Append(MessageNumber);
             sb.Append('1');
-            sb.Append('\u0002');
+            sb.Append((char)InstrumentModeEnum.CapturePdmData);
             sb.Append(':');
 
             sendCommandToInstrument(sb.ToString());
@@ -515,7 +515,7 @@ namespace DCC1448ControlInterface
             sb.Append('#');
             sb.Append(MessageNumber);
             sb.Append('1');
-            sb.Append('\u0001');
+            sb.Append((char)InstrumentModeEnum.PdmToSpdif);
             sb.Append(':');
 
             sendCommandToInstrument(sb.ToString());
