@@ -1997,7 +1997,7 @@ namespace DccCommandLineUtility
       // Write WAV file postamble
       long length = outputFile.BaseStream.Length;
       outputFile.BaseStream.Position = 4;
-      outputFile.Write((UInt32)(length - 8));
+      outputFile.Write((UInt32)(length - WavFile.EmptyChunkHeaderLength));
       outputFile.BaseStream.Position = dataPosition;
       outputFile.Write((UInt32)(length - (dataPosition + 4)));
     } // end writeArrayToWavFile
